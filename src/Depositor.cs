@@ -7,28 +7,17 @@ namespace GarsaVik.EffortlessStorage
 {
     internal static class Depositor
     {
-        // Things that should never go into storage: what you're wearing or holding, the hotbar, tools, torches and food.
-        private static readonly HashSet<Skills.SkillType> ToolSkills = new HashSet<Skills.SkillType>
-        {
-            Skills.SkillType.Pickaxes, Skills.SkillType.WoodCutting, Skills.SkillType.Fishing,
-        };
-
         /// <summary>
-        /// Returns true for anything that must stay with the player; null items or items without
-        /// shared data are kept as well.
+        /// Returns true for anything that must stay with the player: null items or items without
+        /// shared data, what is worn or held, the hotbar, and categories that are off in the rune's mask.
         /// </summary>
-        private static bool Keep(ItemDrop.ItemData it)
+        private static bool Keep(ItemDrop.ItemData it, int mask)
         {
             if (it == null || it.m_shared == null) { return true; }
             if (it.m_equipped) { return true; }
             // Row 0 of the grid is treated as the hotbar.
             if (it.m_gridPos.y == 0) { return true; }      // first row = hotbar
-            var t = it.m_shared.m_itemType;
-            if (t == ItemDrop.ItemData.ItemType.Tool) { return true; }
-            if (t == ItemDrop.ItemData.ItemType.Torch) { return true; }
-            if (t == ItemDrop.ItemData.ItemType.Consumable) { return true; }
-            if (ToolSkills.Contains(it.m_shared.m_skillType)) { return true; }
-            return false;
+            return !Categories.On(mask, Categories.Of(it));
         }
 
         internal static void Run(Player player, DepositRune rune)
@@ -37,6 +26,7 @@ namespace GarsaVik.EffortlessStorage
             var origin = rune.transform.position;
             var inv = player.GetInventory();
             var mine = player.GetPlayerID();
+            var mask = Categories.MaskOf(rune.GetComponent<ZNetView>());
 
             var chests = new List<Container>();
             var busy = 0;
@@ -69,7 +59,7 @@ namespace GarsaVik.EffortlessStorage
             // during the loop.
             foreach (var it in inv.GetAllItems().ToList())
             {
-                if (Keep(it)) { continue; }
+                if (Keep(it, mask)) { continue; }
                 var name = it.m_shared.m_name;
                 var stored = false;
                 foreach (var c in chests)
