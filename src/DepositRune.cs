@@ -41,7 +41,7 @@ namespace GarsaVik.EffortlessStorage
             // The last two false arguments only test access: no flash of the ward and no message
             // while merely hovering.
             if (!PrivateArea.CheckAccess(transform.position, 0f, false, false))
-                return name + "\n" + Localization.instance.Localize("$piece_noaccess");
+                return name + "\n" + Localization.instance.Localize("$evdavio_deposit_noaccess");
             string hint = string.Format(Localization.instance.Localize("$evdavio_deposit_hint"),
                 Mathf.RoundToInt(Plugin.Radius.Value));
             return Localization.instance.Localize(name + "\n[<color=yellow><b>$KEY_Use</b></color>] $evdavio_deposit_use" +

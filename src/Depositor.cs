@@ -99,12 +99,12 @@ namespace GarsaVik.EffortlessStorage
             {
                 rune.Glow();
                 // What went in and how many chests got any of it.
-                var key = where.Count == 1 ? "$ptd_deposit_done1" : "$ptd_deposit_done";
+                var key = where.Count == 1 ? "$evdavio_deposit_done1" : "$evdavio_deposit_done";
                 Compat.Message(player, MessageHud.MessageType.Center,
                     string.Format(Localization.instance.Localize(key), moved, where.Count));
                 rune.Beams(where.ToList());
             }
-            else { Compat.Message(player, MessageHud.MessageType.Center, Localization.instance.Localize("$ptd_deposit_none")); }
+            else { Compat.Message(player, MessageHud.MessageType.Center, Localization.instance.Localize("$evdavio_deposit_none")); }
 
             if (moved > 0 && left.Count > 0)
             {
@@ -113,9 +113,9 @@ namespace GarsaVik.EffortlessStorage
                 // "+3".
                 if (left.Count > 2) { names += " +" + (left.Count - 2); }
                 Compat.Message(player, MessageHud.MessageType.TopLeft,
-                    string.Format(Localization.instance.Localize("$ptd_deposit_left"), names));
+                    string.Format(Localization.instance.Localize("$evdavio_deposit_left"), names));
             }
-            if (busy > 0) { Compat.Message(player, MessageHud.MessageType.TopLeft, string.Format(Localization.instance.Localize("$ptd_deposit_busy"), busy)); }
+            if (busy > 0) { Compat.Message(player, MessageHud.MessageType.TopLeft, string.Format(Localization.instance.Localize("$evdavio_deposit_busy"), busy)); }
 
             Plugin.Log(string.Format("Effortless Storage: {0} items into {1} chests, {2} kinds left, {3} chests busy", moved, where.Count, left.Count, busy));
         }

@@ -54,8 +54,8 @@ namespace GarsaVik.EffortlessStorage {
 
       (go.GetComponent<ZNetView>() ?? go.AddComponent<ZNetView>()).m_persistent = true;
       Piece piece = go.GetComponent<Piece>() ?? go.AddComponent<Piece>();
-      piece.m_name = "$ptd_depositrune";
-      piece.m_description = "$ptd_depositrune_desc";
+      piece.m_name = "$evdavio_depositrune";
+      piece.m_description = "$evdavio_depositrune_desc";
       piece.m_icon = Icon();
       piece.m_groundPiece = false;
 
