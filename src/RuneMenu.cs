@@ -49,12 +49,13 @@ public class RuneMenu : MonoBehaviour
         {
             var y = area.y + 68 + i * 35;
             var on = Categories.On(mask, (Cat)i);
-            GUI.Label(new Rect(area.x + 230, y, 310, 30), Categories.Hint(i));
             // A flipped toggle stores the rune's new mask in its ZDO.
             if (GUI.Toggle(new Rect(area.x + 20, y, 200, 30), on, Categories.Name(i)) != on)
             {
                 Categories.SetMask(_rune, mask ^ Categories.Bit((Cat)i));
             }
+
+            GUI.Label(new Rect(area.x + 230, y, 310, 30), Categories.Hint(i));
         }
     }
 }
