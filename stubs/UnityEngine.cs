@@ -316,8 +316,6 @@ namespace UnityEngine
             var d = a - b;
             return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
-
-        public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
     }
 
     public struct Quaternion
@@ -359,7 +357,6 @@ namespace UnityEngine
         }
 
         public static Color operator *(Color c, float f) => new(c.r * f, c.g * f, c.b * f, c.a * f);
-        public static Color operator +(Color c, Color d) => new(c.r + d.r, c.g + d.g, c.b + d.b, c.a + d.a);
     }
 
     public struct Rect
@@ -418,7 +415,7 @@ namespace UnityEngine
 
     public static class LayerMask
     {
-        private static readonly string[] Names = { "Default", "", "", "", "", "UI", "", "", "", "character", "piece" };
+        private static readonly string[] Names = { "Default", "", "", "", "", "", "", "", "", "", "piece" };
 
         public static int NameToLayer(string name) => Array.IndexOf(Names, name);
         public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";

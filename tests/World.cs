@@ -50,7 +50,7 @@ internal sealed class World : IDisposable
 
     internal Container AddChest(Vector3 at, params ItemDrop.ItemData[] items)
     {
-        var go = new GameObject("Chest" + at);
+        var go = new GameObject("Chest");
         go.transform.position = at;
         go.AddComponent<ZNetView>();
         go.AddComponent<WearNTear>();
