@@ -111,11 +111,11 @@ internal static class Categories
 
     /// <summary>
     /// This matches a name that ends in Seed or Seeds, or that starts with a listed crop. The crop
-    /// list has no end anchor, so longer names that begin with a crop match too. All lists here
-    /// ignore case.
+    /// list has no end anchor, so longer names that begin with a crop match too, barley flour
+    /// excepted. All lists here ignore case.
     /// </summary>
     private static readonly System.Text.RegularExpressions.Regex Seeds = new(
-        "(Seed|Seeds)$|^(Carrot|Turnip|Onion|Barley|Flax|JotunPuffs|Magecap|Fiddleheadfern|Thistle|Dandelion|Vineberry|Sap|Acorn|" +
+        "(Seed|Seeds)$|^(Carrot|Turnip|Onion|Barley(?!flour)|Flax|JotunPuffs|Magecap|Fiddleheadfern|Thistle|Dandelion|Vineberry|Sap|Acorn|" +
         "BeechSeeds|BirchSeeds|AncientSeed|PineCone|FirCone)",
         System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     /// <summary>
@@ -134,10 +134,11 @@ internal static class Categories
         "MushroomBlue|MushroomYellow|MushroomJotunPuffs|MushroomMagecap|Onion|Carrot|Turnip)",
         System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     /// <summary>
-    /// The words match anywhere, so a single word like Pie or Bread inside a longer name is enough.
+    /// The words match anywhere, so a single word like Pie or Bread inside a longer name is enough;
+    /// bread dough is left to the raw list.
     /// </summary>
     private static readonly System.Text.RegularExpressions.Regex Cooked = new(
-        "(Cooked|Grilled|Baked|Roast|Jam|Stew|Soup|Sausage|Pie|Bread|Wrap|Salad|Omelette|Platter|Skewer|Porridge|Mince|Broth|Cake|Muffin|Tart|Feast)",
+        "(Cooked|Grilled|Baked|Roast|Jam|Stew|Soup|Sausage|Pie|Bread(?!_?Dough)|Wrap|Salad|Omelette|Platter|Skewer|Porridge|Mince|Broth|Cake|Muffin|Tart|Feast)",
         System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     /// <summary>
     /// A name matches only if it begins with one of these.

@@ -80,8 +80,10 @@ namespace GarsaVik.EffortlessStorage
         internal void Glow()
         {
             // Restarting instead of stacking keeps two glow routines from fighting over the same
-            // light and material.
+            // light and material; the motes of the stopped one are removed.
             if (_glow != null) StopCoroutine(_glow);
+            foreach (var s in _sparks) if (s) Object.Destroy(s.gameObject);
+            _sparks.Clear();
             _glow = StartCoroutine(GlowRoutine());
         }
 
@@ -108,6 +110,7 @@ namespace GarsaVik.EffortlessStorage
         // The beam is an arc, pink at the source growing into blue at the chest, with a
         // spark running along it. Everything is created in code.
         private UnityEngine.Coroutine _glow;
+        private readonly List<Transform> _sparks = new List<Transform>();
 
         private System.Collections.IEnumerator BeamRoutine(Container chest,
             Dictionary<string, int> got, float delay)
@@ -223,7 +226,7 @@ namespace GarsaVik.EffortlessStorage
 
             // The rune's own energy steps out: a burst of light motes lifting off the
             // stone and fading.
-            var sparks = new List<Transform>();
+            var sparks = _sparks;
             for (int i = 0; i < 18; i++)
             {
                 var s = GameObject.CreatePrimitive(PrimitiveType.Sphere);

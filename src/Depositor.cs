@@ -104,9 +104,9 @@ namespace GarsaVik.EffortlessStorage
                     string.Format(Localization.instance.Localize(key), moved, where.Count));
                 rune.Beams(where.ToList());
             }
-            else { Compat.Message(player, MessageHud.MessageType.Center, Localization.instance.Localize("$evdavio_deposit_none")); }
+            else if (left.Count == 0) { Compat.Message(player, MessageHud.MessageType.Center, Localization.instance.Localize("$evdavio_deposit_none")); }
 
-            if (moved > 0 && left.Count > 0)
+            if (left.Count > 0)
             {
                 var names = string.Join(", ", left.Take(2).Select(kv => Localization.instance.Localize(kv.Key) + " ×" + kv.Value));
                 // Only the first two leftover kinds are named; with five kinds the line ends in

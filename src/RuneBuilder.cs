@@ -201,13 +201,12 @@ namespace GarsaVik.EffortlessStorage {
       Color[] pix = new Color[W * H];
       for (int yy = 0; yy < H; yy++) {
         for (int x = 0; x < W; x++) {
-          // Texture rows run top-down in this loop but SetPixels fills from the bottom row, so y
-          // is flipped to let the polygon coordinates read with y growing upward; the +0.5 samples
-          // pixel centres.
+          // SetPixels fills from the bottom row, so y is flipped to let the polygon coordinates
+          // read like an image, with y growing downward; the +0.5 samples pixel centres.
           Vector2 p = new Vector2(x + 0.5f, H - yy - 0.5f);
           bool inStroke = Inside(p, crown) && !Inside(p, holeTop) &&
                           !Inside(p, holeBottom);
-          // The gradient runs pink at the bottom to cyan at the top; pixels outside the stroke
+          // The gradient runs pink at the top to cyan at the bottom; pixels outside the stroke
           // keep the gradient colour with zero alpha so bilinear filtering at the edge does not
           // bleed dark fringes.
           Color vg = Color.Lerp(pink, cyan, p.y / H);
@@ -341,8 +340,8 @@ namespace GarsaVik.EffortlessStorage {
         pts.Add(new Vector2(x, h * (0.73f + 0.27f * y)));
       }
       var prof = new System.Collections.Generic.List<Vector2>(pts);
-      // Mirrored in reverse order so the outline stays one continuous loop; the apex point appears
-      // twice, which gives a zero-length rim edge there.
+      // Mirrored in reverse order so the outline stays one continuous loop, flat across the top
+      // and the bottom.
       for (int i = pts.Count - 1; i >= 0; i--)
         prof.Add(new Vector2(-pts[i].x, pts[i].y));
       Vector2[] pr = prof.ToArray();

@@ -27,6 +27,8 @@ public class CategoriesTests
     [InlineData(Type.Material, Skills.SkillType.None, "MeadBaseTasty", 0f, "Pozioni")]
     [InlineData(Type.Material, Skills.SkillType.None, "CookedMeat", 0f, "Cibo")]
     [InlineData(Type.Material, Skills.SkillType.None, "RawMeat", 0f, "Crudi")]
+    [InlineData(Type.Material, Skills.SkillType.None, "BreadDough", 0f, "Crudi")]
+    [InlineData(Type.Material, Skills.SkillType.None, "BarleyFlour", 0f, "Crudi")]
     [InlineData(Type.Material, Skills.SkillType.None, "FineWood", 0f, "Legno")]
     [InlineData(Type.Material, Skills.SkillType.None, "DeerHide", 0f, "Pelli")]
     [InlineData(Type.Material, Skills.SkillType.None, "CopperOre", 0f, "Minerali")]

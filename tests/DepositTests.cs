@@ -57,11 +57,16 @@ public class DepositTests
         rune.Interact(player, false, false);
         Host.Frame();
         Assert.Single(Object.FindObjectsOfType<LineRenderer>());
+        // A second deposit while the first glow still runs.
+        World.Give(player, World.Item("Wood", 1), 0, 1);
+        Host.Run(1.1f);
+        rune.Interact(player, false, false);
         Host.Run(3f);
         Assert.Contains($"[label over {chest.name}] Wood ×2 · Stone ×3 · Flint ×4 …", w.Output.ToString());
         Assert.True(chest.GetComponent<WearNTear>().m_highlightUntil > 0f);
         Assert.Empty(Object.FindObjectsOfType<LineRenderer>());
         Assert.Equal(0.6f, Object.FindObjectsOfType<Light>().Single().intensity);
+        Assert.DoesNotContain(rune.transform.Cast<Transform>(), t => t.name == "Sphere");
     }
 
     [Fact]
@@ -145,6 +150,12 @@ public class DepositTests
         rune.Interact(player, false, false);
         Assert.Contains("[Center] Deposited 2 items in 1 chest", w.Output.ToString());
         Assert.Contains("[TopLeft] Chests full, kept: Wood ×3", w.Output.ToString());
+        // With the chest full, nothing moves and the player is told why.
+        w.Output.GetStringBuilder().Clear();
+        Host.Run(1.1f);
+        rune.Interact(player, false, false);
+        Assert.Contains("[TopLeft] Chests full, kept: Wood ×3", w.Output.ToString());
+        Assert.DoesNotContain("Nothing to deposit", w.Output.ToString());
     }
 
     [Fact]
