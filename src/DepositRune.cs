@@ -120,8 +120,8 @@ namespace GarsaVik.EffortlessStorage
             if (chest == null) yield break;
 
             Shader shader = RuneBuilder.FxShader();
-            Color blue = new Color(1f, 0.37f, 0.64f);
-            Color pink = new Color(0.3f, 0.85f, 1f);
+            Color pink = new Color(1f, 0.37f, 0.64f);
+            Color blue = new Color(0.3f, 0.85f, 1f);
 
             Arc arc;
             arc.a = transform.TransformPoint(new Vector3(0f, 1.12f, 0.2f));
@@ -140,7 +140,7 @@ namespace GarsaVik.EffortlessStorage
             line.widthCurve = new AnimationCurve(new Keyframe(0f, 0.025f), new Keyframe(1f, 0.07f));
             var grad = new Gradient();
             grad.SetKeys(
-                new[] { new GradientColorKey(blue, 0f), new GradientColorKey(pink, 1f) },
+                new[] { new GradientColorKey(pink, 0f), new GradientColorKey(blue, 1f) },
                 new[] { new GradientAlphaKey(0f, 0f), new GradientAlphaKey(0.85f, 0.7f),
                         new GradientAlphaKey(1f, 1f) });
             line.colorGradient = grad;
@@ -154,10 +154,10 @@ namespace GarsaVik.EffortlessStorage
             orb.name = "EVDAVIO_DepositOrb";
             orb.transform.localScale = Vector3.one * 0.11f;
             orb.GetComponent<MeshRenderer>().material = new Material(shader)
-            { color = Color.Lerp(pink, Color.white, 0.35f) };
+            { color = Color.Lerp(blue, Color.white, 0.35f) };
             var light = orb.AddComponent<Light>();
             light.type = LightType.Point;
-            light.color = pink;
+            light.color = blue;
             light.range = 2.2f;
             light.intensity = 1.4f;
             light.shadows = LightShadows.None;
