@@ -226,7 +226,6 @@ namespace GarsaVik.EffortlessStorage
 
             // The rune's own energy steps out: a burst of light motes lifting off the
             // stone and fading.
-            var sparks = _sparks;
             for (int i = 0; i < 18; i++)
             {
                 var s = GameObject.CreatePrimitive(PrimitiveType.Sphere);
@@ -249,7 +248,7 @@ namespace GarsaVik.EffortlessStorage
                         color = (i % 2 == 0 ? new Color(1f, 0.5f, 0.75f) : new Color(0.5f, 0.9f, 1f))
                     };
                 }
-                sparks.Add(s.transform);
+                _sparks.Add(s.transform);
             }
 
             float t = 0f;
@@ -261,9 +260,9 @@ namespace GarsaVik.EffortlessStorage
                 float k = Mathf.Sin(Mathf.Clamp01(t / dur) * Mathf.PI);
                 if (light) light.intensity = 0.6f + 1.8f * k;
                 if (mat) mat.color = Color.white * (0.85f + 0.6f * k);
-                for (int i = 0; i < sparks.Count; i++)
+                for (int i = 0; i < _sparks.Count; i++)
                 {
-                    var s = sparks[i];
+                    var s = _sparks[i];
                     // A mote may already have been destroyed, so it is skipped.
                     if (!s) continue;
                     s.localPosition += new Vector3(0f, Time.deltaTime * (0.6f + (i % 5) * 0.12f), 0f);
@@ -271,7 +270,7 @@ namespace GarsaVik.EffortlessStorage
                 }
                 yield return null;
             }
-            foreach (var s in sparks) if (s) Object.Destroy(s.gameObject);
+            foreach (var s in _sparks) if (s) Object.Destroy(s.gameObject);
             // The light and material are set back to the resting values the loop started from.
             if (light) light.intensity = 0.6f;
             if (mat) mat.color = Color.white * 0.85f;
