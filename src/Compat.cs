@@ -90,7 +90,7 @@ internal static class Compat
 
         for (var step = t; step != null; step = step.BaseType)
         {
-            foreach (var m in step.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            foreach (var m in step.GetMethods(All | BindingFlags.DeclaredOnly))
             {
                 if (m.Name != name)
                 {
