@@ -16,7 +16,7 @@ namespace GarsaVik.EffortlessStorage
             if (it == null || it.m_shared == null) { return true; }
             if (it.m_equipped) { return true; }
             // Row 0 of the grid is treated as the hotbar.
-            if (it.m_gridPos.y == 0) { return true; }      // first row = hotbar
+            if (it.m_gridPos.y == 0) { return true; }
             return !Categories.On(mask, Categories.Of(it));
         }
 
@@ -36,8 +36,8 @@ namespace GarsaVik.EffortlessStorage
                 // chests below, nearest first.
                 if (!c || Vector3.Distance(c.transform.position, origin) > radius) { continue; }
                 // Only things that are really ours: other peoples' chests, a hull, a cart, a locked chest all get left alone.
-                var nv0 = c.GetComponent<ZNetView>();
-                if (nv0 == null || !nv0.IsValid()) { continue; }
+                var nview = c.GetComponent<ZNetView>();
+                if (nview == null || !nview.IsValid()) { continue; }
                 if (c.GetComponentInParent<Ship>() != null || c.GetComponentInParent<Vagon>() != null) { continue; }
                 var ok = Compat.Call(c, "CheckAccess", mine);
                 // A non-bool result means the access check could not be made, and the chest is
@@ -75,17 +75,17 @@ namespace GarsaVik.EffortlessStorage
                     // it again would act on a detached reference.
                     if (!inv.ContainsItem(it)) { break; }
                     var got = Move(inv, ci, it);
-                    var left0 = inv.ContainsItem(it) ? it.m_stack : 0;
+                    var remaining = inv.ContainsItem(it) ? it.m_stack : 0;
                     if (got > 0)
                     {
                         moved += got;
                         if (!where.TryGetValue(c, out var dict)) { where[c] = dict = new Dictionary<string, int>(); }
                         dict[name] = (dict.TryGetValue(name, out var b) ? b : 0) + got;
                     }
-                    // Ends this stack's chest loop once Move has taken it all (left0 is 0 when the
+                    // Ends this stack's chest loop once Move has taken it all (remaining is 0 when the
                     // item left the inventory); otherwise the next nearer-to-farther chest holding
                     // the same name gets the remainder.
-                    if (left0 == 0) { break; }           // all of this stack is stored
+                    if (remaining == 0) { break; }           // all of this stack is stored
                 }
                 // Only items that matched some chest count as left over; items no nearby chest
                 // already holds are ignored here and never reported.
